@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="ItemPermissions.asmx.cs" Class="ItemPermissions" %>
