@@ -55,7 +55,7 @@ public class ItemPermissions : System.Web.Services.WebService
         }
         catch (Exception)
         {
-
+            throw;
         }
         finally
         {
@@ -69,7 +69,7 @@ public class ItemPermissions : System.Web.Services.WebService
         SPUser user = web.EnsureUser(userName);
         foreach (string r in roles)
         {
-            if (r != "Limited Access")
+            if (r != "Limited Access" && r.Trim() != "")
             {
                 SPRoleDefinition roleDefinition = web.RoleDefinitions[r];
                 SPRoleAssignment roleAssignment = new SPRoleAssignment(user);
@@ -91,7 +91,7 @@ public class ItemPermissions : System.Web.Services.WebService
             string listName = docUrl.Substring(docUrl.IndexOf("Lists") + 6);
             listName = listName.Substring(0, listName.IndexOf("/"));
             listName = listName.Replace("%20", " ");
-            string itemID = docUrl.Substring(docUrl.IndexOf("?ID=") + 4);
+            string itemID = docUrl.Substring(docUrl.IndexOf("?ID=") + 4).Split('&')[0];
             SPList list = web.Lists[listName];
             item = list.GetItemById(Convert.ToInt32(itemID));
 

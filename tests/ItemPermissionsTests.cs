@@ -31,9 +31,10 @@ public class ItemPermissionsTests
     [Fact]
     public void SetRoleDefinitionsGivesEachUserEachRoleOnEachItem()
     {
-        new ItemPermissions().SetRoleDefinitions(Hr + "/Lists/Team%20Tasks/DispForm.aspx?ID=2;" + Hr + "/Documents/Policy.docx;", "alice;bob;", "Read;Limited Access");
+        new ItemPermissions().SetRoleDefinitions(Hr + "/Lists/Team%20Tasks/DispForm.aspx?ID=2&Source=x;" + Hr + "/Documents/Policy.docx;", "alice;bob;", "Read;Limited Access;");
         string unique = "unique=\"true\"><assign user=\"alice\" role=\"Read\" /><assign user=\"bob\" role=\"Read\" /></item>";
         Assert.Equal(new[] { "<item id=\"1\" file=\"Documents/Policy.docx\" " + unique, "<item id=\"1\" />", "<item id=\"2\" " + unique },
             XDocument.Load(farm).Descendants("item").Select(i => i.ToString(SaveOptions.DisableFormatting)));
+        Assert.ThrowsAny<Exception>(() => new ItemPermissions().SetRoleDefinitions(Hr + "/Documents/Policy.docx", "alice", "Nope"));
     }
 }
