@@ -28,21 +28,21 @@ public class ItemPermissions : System.Web.Services.WebService
                 {
                     for (int i = 0; i < docs.Length; i++)
                     {
-                        if (string.IsNullOrEmpty(docs[i].ToString().Trim())) continue;
+                        if (string.IsNullOrEmpty(docs[i].Trim())) continue;
 
                             if (web != null) web.Dispose();
                             if (site != null) site.Dispose();
-                            site = new SPSite(docs[i].ToString());
+                            site = new SPSite(docs[i]);
                             web = site.OpenWeb();
                             site.AllowUnsafeUpdates = true;
                             web.AllowUnsafeUpdates = true;
-                            SPListItem item = GetListItem(docs[i].ToString(), web);
+                            SPListItem item = GetListItem(docs[i], web);
                             if (item != null)
                             {
                                 for (int j = 0; j < users.Length; j++)
                                 {
                                     BreakRoleInheritanceToDoc(item);
-                                    if (string.IsNullOrEmpty(users[j].ToString().Trim())) continue;
+                                    if (string.IsNullOrEmpty(users[j].Trim())) continue;
                                     AssignRoleToDoc(web, item, users[j], roles);
                                 }
 
@@ -99,7 +99,7 @@ public class ItemPermissions : System.Web.Services.WebService
 
         else
         {
-            SPFile file = web.GetFile(docUrl.ToString());
+            SPFile file = web.GetFile(docUrl);
             item = file.Item;
 
         }
